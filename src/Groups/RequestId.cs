@@ -1,0 +1,15 @@
+using System.Windows;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+
+namespace teltaVik.Groups
+{
+    public enum RequestId
+    {
+        None,
+        LoadGroups,
+        PlaceGroups
+    }
+}
