@@ -14,7 +14,6 @@ using System.Security.Cryptography;
 using File = System.IO.File;
 using System.Data;
 using System.Security.AccessControl;
-using teltaVik.AssignSpace;
 using teltaVik.Common;
 
 

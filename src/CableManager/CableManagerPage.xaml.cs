@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using teltaVik.Login;
-using teltaVik.Utils;
 
 namespace teltaVik.CableManager
 {

@@ -2,7 +2,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using teltaVik.Login;
-using teltaVik.SheetEditor.Views;
 
 namespace teltaVik.SheetEditor;
 
@@ -11,7 +10,7 @@ namespace teltaVik.SheetEditor;
 [Journaling(JournalingMode.UsingCommandData)]
 public class SheetEditorCommand : IExternalCommand
 {
-    private static SheetEditorWindow? _instance;
+    private static SheetEditorDialog? _instance;
 
     public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {
@@ -34,7 +33,7 @@ public class SheetEditorCommand : IExternalCommand
 
         var doc = commandData.Application.ActiveUIDocument.Document;
 
-        _instance = new SheetEditorWindow(doc)
+        _instance = new SheetEditorDialog(doc)
         {
         };
 
@@ -43,7 +42,7 @@ public class SheetEditorCommand : IExternalCommand
             _instance = null;
         };
 
-        _instance.Show();
+        _instance.ShowDialog();
         return Result.Succeeded;
     }
 }
