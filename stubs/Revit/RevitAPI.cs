@@ -185,7 +185,6 @@ namespace Autodesk.Revit.DB
 
     public class LocationCurve : Location
     {
-        public LocationCurve(Curve curve) { Curve = curve; } // Stand-in
         public Curve Curve { get; set; }
     }
 
