@@ -199,8 +199,8 @@ namespace teltaVik.Groups
 
             if (isModelMode)
             {
-                //  Versatzwert
-                if (!double.TryParse(DistanceGroup.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double result))
+                //  Versatzwert (Dezimalkomma wie Dezimalpunkt)
+                if (!double.TryParse(DistanceGroup.Text.Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double result))
                 {
                     TaskDialog.Show("Fehler", "Ungültiger Wert für Versatz");
                     return;

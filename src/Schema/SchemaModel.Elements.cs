@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 
@@ -29,8 +28,7 @@ namespace teltaVik.Schema
                 E_03_Index = GetGuidParameterValueInstance(instance, guidE_03_Index),
                 E_10_Verteiler = GetParameterValue(instance, BuiltInParameter.RBS_ELEC_CIRCUIT_PANEL_PARAM),
                 E_11_Stromkreis = circuitNumber,
-                // Alle Ziffern als eine Zahl, z.B. "1.1" -> 11 (wie SchemaPage.ParseCircuitNumber)
-                SlotIndex = int.TryParse(new string(circuitNumber.Where(char.IsDigit).ToArray()), out int slot) ? slot : 0,
+                SlotIndex = SchemaPage.ParseCircuitNumber(circuitNumber),
                 E_12_MEP_Raum = space == null ? "" : $"{space.Number} {GetParameterValue(space, BuiltInParameter.ROOM_NAME)}".Trim(),
                 E_13_Ebene = GetParameterValue(instance, BuiltInParameter.FAMILY_LEVEL_PARAM),
                 E_14_Kabel = GetGuidParameterValueInstance(instance, guidE_14_Kabel)

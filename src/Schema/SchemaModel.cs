@@ -418,6 +418,13 @@ namespace teltaVik.Schema
                 .Cast<FamilySymbol>()
                 .FirstOrDefault(s => s.Name.Equals(typeName, StringComparison.OrdinalIgnoreCase));
 
+            // Check if the type was found in the family and handle the error.
+            if (familySymbol == null)
+            {
+                Autodesk.Revit.UI.TaskDialog.Show("Fehler", $"Der Typ '{typeName}' der Familie '{familyName}' ist im aktuellen Projekt nicht vorhanden. Zeile: {rowIndex}");
+                return;
+            }
+
             // Ensure the family symbol is active
             if (familySymbol == null || !familySymbol.IsActive)
             {
@@ -503,7 +510,7 @@ namespace teltaVik.Schema
         public static void PlaceRangeofSymbols(UIDocument uiDoc, Document doc, int startRow)
         {
             int lastRow = DataGrid.SelectedItems.Count;
-            int count = lastRow - startRow;
+            int count = Math.Max(0, lastRow - startRow); // weniger Zeilen gewählt als schon platziert: nichts mehr zu platzieren
             View currentView = uiDoc.ActiveView;
             UIView uiView = null;
 
@@ -538,7 +545,7 @@ namespace teltaVik.Schema
                 // Calculate next position
                 if (SchemaSymbolDirection == "right")
                 {
-                    currentPosition = new XYZ(currentPosition.X + distanceXSchematic, currentPosition.Y, 0);
+                    currentPosition = new XYZ(currentPosition.X + Math.Abs(distanceXSchematic), currentPosition.Y, 0);
                 }
                 else if (SchemaSymbolDirection == "down")
                 {

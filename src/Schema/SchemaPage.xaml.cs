@@ -100,20 +100,21 @@ namespace teltaVik.Schema
         }
         
         // Hilfsmethode zum Parsen von Stromkreis-Nummern
-        // Alle Ziffern werden zu einer Zahl zusammengefasst, z.B. "1.1" -> 11, "2.10" -> 210
-        private int ParseCircuitNumber(string? circuitNumber)
+        // Die ersten beiden Zahlengruppen zählen getrennt, z.B. "1.2" -> 1002, "1.10" -> 1010, "2.1" -> 2001
+        internal static int ParseCircuitNumber(string? circuitNumber)
         {
             if (string.IsNullOrEmpty(circuitNumber))
             {
                 return 0; // Leere Werte kommen zuerst
             }
             
-            // Entferne alle nicht-numerischen Zeichen
-            string cleaned = new string(circuitNumber.Where(c => char.IsDigit(c)).ToArray());
+            // Nicht-numerische Zeichen trennen die Zahlengruppen
+            int[] numbers = System.Text.RegularExpressions.Regex.Matches(circuitNumber, @"\d+")
+                .Select(m => int.TryParse(m.Value, out int n) ? n : 0).ToArray();
             
-            if (int.TryParse(cleaned, out int result))
+            if (numbers.Length > 0)
             {
-                return result;
+                return numbers[0] * 1000 + (numbers.Length > 1 ? numbers[1] : 0);
             }
             
             return 0; // Falls Parsing fehlschlägt, behandle als 0

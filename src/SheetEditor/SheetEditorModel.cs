@@ -533,6 +533,10 @@ namespace teltaVik.SheetEditor
             {
                 if (param.IsShared && param.GUID == guid && !param.IsReadOnly)
                 {
+                    // Unveränderter Wert (so wie ihn der Export schreibt): nicht neu schreiben
+                    if (GetSharedParameterValue(element, guid) == (value ?? ""))
+                        return false;
+
                     try
                     {
                         // Wert nach Storage-Type setzen
@@ -551,9 +555,9 @@ namespace teltaVik.SheetEditor
                                 return false;
 
                             case StorageType.Double:
-                                if (double.TryParse(value, out double doubleVal))
+                                // Wert mit Einheiten, wie ihn der Export schreibt (AsValueString)
+                                if (param.SetValueString(value ?? ""))
                                 {
-                                    param.Set(doubleVal);
                                     return true;
                                 }
                                 return false;

@@ -288,6 +288,11 @@ namespace Autodesk.Revit.DB
         public bool Set(int value) => SetValue(StorageType.Integer, value);
         public bool Set(double value) => SetValue(StorageType.Double, value);
 
+        // Stand-in: liest den Wert so, wie AsValueString ihn schreibt (ohne Einheiten)
+        public bool SetValueString(string valueString) =>
+            double.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double d)
+            && SetValue(StorageType.Double, d);
+
         private bool SetValue(StorageType type, object value)
         {
             if (Element?.Document != null && !Element.Document.IsModifiable)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using teltaVik.Common;
@@ -22,8 +23,9 @@ namespace teltaVik.Tests
         public async Task LoadsRowsWithSpaceAndSavesOnlyChangedValues()
         {
             var service = new ElementService(_project.Doc);
+            var context = new RevitApiContext();
 
-            var rows = await service.LoadElementsAsync("Elektroinstallation", null);
+            var rows = await context.Run(() => service.LoadElementsAsync("Elektroinstallation", context));
 
             // Beleuchtungsgeräte und elektrische Geräte zusammen, sortiert nach Raum (ohne Raum zuerst)
             Assert.Equal(new[] { _project.Switch.Id.Value, _project.Socket.Id.Value }, rows.Select(r => r.ElementId));
@@ -38,11 +40,36 @@ namespace teltaVik.Tests
             }
             rows[1].E_02_Kennzeichen = "-X9";
 
-            var (success, failed) = await service.SaveChangesAsync(rows, null);
+            var (success, failed) = await context.Run(() => service.SaveChangesAsync(rows, context));
 
             Assert.Equal((1, 0), (success, failed));
             Assert.Equal("-X9", TestProject.Value(_project.Socket, ParameterGuids.E_02_Kennzeichen));
             Assert.Equal("AV", TestProject.Value(_project.Socket, ParameterGuids.E_01_System));
+            Assert.Equal(0, context.ReportsOutside);
+        }
+
+        /// <summary>
+        /// Revit-API-Kontext wie in einem ExternalEvent: nur im Thread des Aufrufs und bis er zurückkehrt.
+        /// Zählt Fortschrittsmeldungen, die außerhalb davon kommen (z.B. aus einem Hintergrund-Thread).
+        /// </summary>
+        private sealed class RevitApiContext : IProgress<int>
+        {
+            private int? _thread;
+
+            public int ReportsOutside { get; private set; }
+
+            public T Run<T>(Func<T> call)
+            {
+                _thread = Environment.CurrentManagedThreadId;
+                try { return call(); }
+                finally { _thread = null; }
+            }
+
+            public void Report(int value)
+            {
+                if (_thread != Environment.CurrentManagedThreadId)
+                    ReportsOutside++;
+            }
         }
     }
 }

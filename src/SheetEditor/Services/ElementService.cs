@@ -75,19 +75,19 @@ namespace teltaVik.SheetEditor.Services
         }
 
         /// <summary>
-        /// Lädt Elemente für eine Kategorie (asynchron).
+        /// Lädt Elemente für eine Kategorie (im Revit-API-Kontext des Aufrufers, als abgeschlossene Task).
         /// </summary>
         public Task<List<ElementRowData>> LoadElementsAsync(string category, IProgress<int> progress)
         {
-            return Task.Run(() => LoadElements(category, progress));
+            return Task.FromResult(LoadElements(category, progress));
         }
 
         /// <summary>
-        /// Speichert Änderungen in Revit (asynchron).
+        /// Speichert Änderungen in Revit (im Revit-API-Kontext des Aufrufers, als abgeschlossene Task).
         /// </summary>
         public Task<(int Success, int Failed)> SaveChangesAsync(List<ElementRowData> changedElements, IProgress<int> progress)
         {
-            return Task.Run(() => SaveChanges(changedElements, progress));
+            return Task.FromResult(SaveChanges(changedElements, progress));
         }
 
         private List<ElementRowData> LoadElements(string category, IProgress<int> progress)

@@ -323,7 +323,7 @@ namespace teltaVik.SheetEditor.Services
 
             try
             {
-                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     return false;
                 }
