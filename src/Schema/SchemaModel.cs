@@ -426,7 +426,7 @@ namespace teltaVik.Schema
             }
 
             // Ensure the family symbol is active
-            if (familySymbol == null || !familySymbol.IsActive)
+            if (!familySymbol.IsActive)
             {
                 try
                 {
