@@ -607,6 +607,7 @@ namespace teltaVik.Schema
                 }
             }
 
+            int placed = 0; // tatsächlich platzierte Symbole
             try
             {
                 // Place symbols one by one, each in its own transaction
@@ -618,7 +619,9 @@ namespace teltaVik.Schema
                         try
                         {
                             var selectedProject = DataGrid.SelectedItems[startRow + j] as ElectricalSystemsProject;
-                            string familyType = $"{selectedProject.Family2D?.Split(':')[0].Trim()}:{selectedProject.Family2D?.Split(':')[1].Trim()}";
+                            // Schlüssel wie im Cache oben (auch ohne ":" im Namen)
+                            string[] tempstring = (selectedProject.Family2D ?? "").Split(':');
+                            string familyType = tempstring.Length > 1 ? $"{tempstring[0].Trim()}:{tempstring[1].Trim()}" : $"{selectedProject.Family2D}:";
 
                             FamilySymbol familySymbol = familySymbolCache[familyType];
                             if (familySymbol != null)
@@ -629,6 +632,7 @@ namespace teltaVik.Schema
                                 SetCableDirection(uiDoc, doc, fi);
                                 SetParameterSchema(uiDoc, doc, fi, startRow + j);
                                 tx.Commit();
+                                placed++;
 
                                 // Auf das platzierte Symbol zoomen
                                 var elementBoundingBox = fi.get_BoundingBox(currentView);
@@ -665,7 +669,7 @@ namespace teltaVik.Schema
                 }
 
                 // Finaler Status
-                UpdateStatusBar($"Fertig: {count:00}/{count:00} Symbole platziert");
+                UpdateStatusBar($"Fertig: {placed:00}/{count:00} Symbole platziert");
             }
             catch (Exception ex)
             {

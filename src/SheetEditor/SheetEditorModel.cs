@@ -552,7 +552,7 @@ namespace teltaVik.SheetEditor
                                     param.Set(intVal);
                                     return true;
                                 }
-                                return false;
+                                throw new FormatException($"'{value}' ist keine ganze Zahl.");
 
                             case StorageType.Double:
                                 // Wert mit Einheiten, wie ihn der Export schreibt (AsValueString)
@@ -560,7 +560,7 @@ namespace teltaVik.SheetEditor
                                 {
                                     return true;
                                 }
-                                return false;
+                                throw new FormatException($"'{value}' ist kein gültiger Wert.");
 
                             case StorageType.ElementId:
                                 // ElementId-Referenzen werden nicht geschrieben
@@ -572,7 +572,8 @@ namespace teltaVik.SheetEditor
                     }
                     catch
                     {
-                        return false;
+                        // Fehler an den Aufrufer weitergeben: er zählt ihn im Import-Bericht
+                        throw;
                     }
                 }
             }

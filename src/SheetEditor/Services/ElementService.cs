@@ -367,7 +367,9 @@ namespace teltaVik.SheetEditor.Services
 
                     if (currentValue != value)
                     {
-                        param.Set(value ?? "");
+                        // Abgelehnter Wert (z.B. Text für einen Zahlen-Parameter): SaveChanges zählt ihn als Fehler
+                        if (!param.Set(value ?? ""))
+                            throw new InvalidOperationException($"'{value}' konnte nicht gesetzt werden.");
                         return true;
                     }
                 }
