@@ -537,43 +537,35 @@ namespace teltaVik.SheetEditor
                     if (GetSharedParameterValue(element, guid) == (value ?? ""))
                         return false;
 
-                    try
+                    // Wert nach Storage-Type setzen; ungültige Werte werfen, der Aufrufer zählt sie im Import-Bericht
+                    switch (param.StorageType)
                     {
-                        // Wert nach Storage-Type setzen
-                        switch (param.StorageType)
-                        {
-                            case StorageType.String:
-                                param.Set(value ?? "");
+                        case StorageType.String:
+                            param.Set(value ?? "");
+                            return true;
+
+                        case StorageType.Integer:
+                            if (int.TryParse(value, out int intVal))
+                            {
+                                param.Set(intVal);
                                 return true;
+                            }
+                            throw new FormatException($"'{value}' ist keine ganze Zahl.");
 
-                            case StorageType.Integer:
-                                if (int.TryParse(value, out int intVal))
-                                {
-                                    param.Set(intVal);
-                                    return true;
-                                }
-                                throw new FormatException($"'{value}' ist keine ganze Zahl.");
+                        case StorageType.Double:
+                            // Wert mit Einheiten, wie ihn der Export schreibt (AsValueString)
+                            if (param.SetValueString(value ?? ""))
+                            {
+                                return true;
+                            }
+                            throw new FormatException($"'{value}' ist kein gültiger Wert.");
 
-                            case StorageType.Double:
-                                // Wert mit Einheiten, wie ihn der Export schreibt (AsValueString)
-                                if (param.SetValueString(value ?? ""))
-                                {
-                                    return true;
-                                }
-                                throw new FormatException($"'{value}' ist kein gültiger Wert.");
+                        case StorageType.ElementId:
+                            // ElementId-Referenzen werden nicht geschrieben
+                            return false;
 
-                            case StorageType.ElementId:
-                                // ElementId-Referenzen werden nicht geschrieben
-                                return false;
-
-                            default:
-                                return false;
-                        }
-                    }
-                    catch
-                    {
-                        // Fehler an den Aufrufer weitergeben: er zählt ihn im Import-Bericht
-                        throw;
+                        default:
+                            return false;
                     }
                 }
             }
