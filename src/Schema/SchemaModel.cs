@@ -577,7 +577,7 @@ namespace teltaVik.Schema
                     string familyName = tempstring.Length > 1 ? tempstring[0].Trim() : symbolFamilyType;
                     string typeName = tempstring.Length > 1 ? tempstring[1].Trim() : "";
 
-                    string cacheKey = $"{familyName}:{typeName}";
+                    string cacheKey = symbolFamilyType; // Schlüssel: Family2D der Zeile, wie beim Platzieren unten
                     if (!familySymbolCache.ContainsKey(cacheKey))
                     {
                         Family symbolFamily = new FilteredElementCollector(doc)
@@ -619,11 +619,7 @@ namespace teltaVik.Schema
                         try
                         {
                             var selectedProject = DataGrid.SelectedItems[startRow + j] as ElectricalSystemsProject;
-                            // Schlüssel wie im Cache oben (auch ohne ":" im Namen)
-                            string[] tempstring = (selectedProject.Family2D ?? "").Split(':');
-                            string familyType = tempstring.Length > 1 ? $"{tempstring[0].Trim()}:{tempstring[1].Trim()}" : $"{selectedProject.Family2D}:";
-
-                            FamilySymbol familySymbol = familySymbolCache[familyType];
+                            FamilySymbol familySymbol = familySymbolCache[selectedProject.Family2D ?? ""];
                             if (familySymbol != null)
                             {
                                 FamilyInstance fi = doc.Create.NewFamilyInstance(
