@@ -24,7 +24,7 @@ namespace teltaVik.CableManager
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as FrameworkElement;
+            data.FrameworkElement = this;
             data.InitialState = new DockablePaneState
             {
                 DockPosition = DockPosition.Tabbed,

@@ -22,7 +22,7 @@ namespace teltaVik.Groups
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as FrameworkElement;
+            data.FrameworkElement = this;
             data.InitialState = new DockablePaneState
             {
                 DockPosition = DockPosition.Tabbed,

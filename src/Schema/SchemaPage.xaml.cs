@@ -44,7 +44,7 @@ namespace teltaVik.Schema
 
         void IDockablePaneProvider.SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as System.Windows.FrameworkElement;
+            data.FrameworkElement = this;
             data.InitialState = new DockablePaneState
             {
                 DockPosition = DockPosition.Tabbed,

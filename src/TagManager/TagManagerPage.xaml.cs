@@ -28,7 +28,7 @@ namespace teltaVik.TagManager
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as System.Windows.FrameworkElement;
+            data.FrameworkElement = this;
             data.InitialState = new DockablePaneState();
             data.InitialState.DockPosition = DockPosition.Tabbed;
             data.InitialState.TabBehind = DockablePanes.BuiltInDockablePanes.ProjectBrowser;
