@@ -12,13 +12,13 @@ namespace teltaVik.Groups
         //  Helferklasse
         public static void RegisterDockablePanel(UIControlledApplication app, ExternalEvent exEvent, GroupsRequestHandler handler)
         {
-            GroupsPage GroupsPage = new GroupsPage(exEvent, handler);
+            GroupsPage groupsPage = new GroupsPage(exEvent, handler);
                 var id = new DockablePaneId(new Guid("691B9560-5B56-4A7B-946A-E8787414B7E6"));
                 
                 try
                 {
                     // Dockbares Panel registrieren
-                    app.RegisterDockablePane(id, "teltaVik Gruppen", GroupsPage);
+                    app.RegisterDockablePane(id, "teltaVik Gruppen", groupsPage);
                 }
                 catch (Exception)
                 {
