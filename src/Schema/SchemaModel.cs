@@ -316,14 +316,12 @@ namespace teltaVik.Schema
             try
             {
                 SelectFirstPoint(uiDoc, doc);
-                XYZ pointPlaceSchematicSymbol = pickedPoint1Schematic;
-                PlaceSchematicSymbol(uiDoc, doc, pointPlaceSchematicSymbol, rowIndex);
+                PlaceSchematicSymbol(uiDoc, doc, pickedPoint1Schematic, rowIndex);
                 rowIndex += 1;
                 try
                 {
                     SelectSecondPoint(uiDoc, doc);
-                    pointPlaceSchematicSymbol = pickedPoint2Schematic;
-                    PlaceSchematicSymbol(uiDoc, doc, pointPlaceSchematicSymbol, rowIndex);
+                    PlaceSchematicSymbol(uiDoc, doc, pickedPoint2Schematic, rowIndex);
                     rowIndex += 1;
 
                     // Calculate the distance between the symbols

@@ -33,9 +33,7 @@ public class SheetEditorCommand : IExternalCommand
 
         var doc = commandData.Application.ActiveUIDocument.Document;
 
-        _instance = new SheetEditorDialog(doc)
-        {
-        };
+        _instance = new SheetEditorDialog(doc);
 
         _instance.Closed += (s, e) =>
         {

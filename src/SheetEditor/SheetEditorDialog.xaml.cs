@@ -45,8 +45,7 @@ public partial class SheetEditorDialog : Window
     {
         try
         {
-            string exportedPath;
-            var result = SheetEditorModel.ExportElementsToExcel(_doc, out exportedPath);
+            var result = SheetEditorModel.ExportElementsToExcel(_doc, out _);
 
             if (result == Result.Succeeded)
             {
@@ -92,8 +91,7 @@ public partial class SheetEditorDialog : Window
         }
 
         // Tatsächlicher Import
-        string importedFile;
-        SheetEditorModel.ImportFromExcel(_doc, lastFile, out importedFile);
+        SheetEditorModel.ImportFromExcel(_doc, lastFile, out _);
     }
 
     private void BtnClose_Click(object sender, RoutedEventArgs e)

@@ -61,10 +61,9 @@ namespace teltaVik.TagManager
                 return;
             }
 
-            OpenFileDialog fi = new OpenFileDialog();
-            fi.Filter = "Excel Files|*.xls;*.xlsx;*.xlsm";
-            fi.Title = "Excel Datei wählen";
-            OpenFileDialog openFileDialog = fi;
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;*.xlsm";
+            openFileDialog.Title = "Excel Datei wählen";
 
             if (openFileDialog.ShowDialog().GetValueOrDefault())
             {
