@@ -529,10 +529,6 @@ namespace teltaVik.CableManager
         {
             var systemTypes = new HashSet<ElectricalSystemType>();
 
-            int totalConnectors = 0;
-            int electricalConnectors = 0;
-            int connectorsWithValidSystemType = 0;
-
             try
             {
                 var connectorManager = panel.MEPModel.ConnectorManager;
@@ -540,19 +536,14 @@ namespace teltaVik.CableManager
                 {
                     foreach (Connector connector in connectorManager.Connectors)
                     {
-                        totalConnectors++;
-                        
                         // Verwende Autodesk.Revit.DB.Domain explizit für die Domain-Konstante
                         if (connector.Domain == Autodesk.Revit.DB.Domain.DomainElectrical)
                         {
-                            electricalConnectors++;
-                            
                             // Prüfe den SystemType des Connectors
                             try
                             {
                                 var connectorSystemType = connector.ElectricalSystemType;
                                 systemTypes.Add(connectorSystemType);
-                                connectorsWithValidSystemType++;
                             }
                             catch (Exception)
                             {
