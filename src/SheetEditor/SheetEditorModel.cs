@@ -211,7 +211,7 @@ namespace teltaVik.SheetEditor
                         worksheet.Name = sheetName;
 
                         // Raum-Spalten für alle Kategorien außer Detailelemente
-                        bool isSpecialCategory = categoryGroup.Key != "Detailelemente";
+                        bool hasRoomColumns = categoryGroup.Key != "Detailelemente";
 
                         // Element-Daten nach Details sortieren
                         var sortedElements = categoryGroup
@@ -224,7 +224,7 @@ namespace teltaVik.SheetEditor
                         int row = 2;
                         int lastRow;
                         string lastCol;
-                        if (isSpecialCategory)
+                        if (hasRoomColumns)
                         {
                             // Kategorie mit Raumzuordnung = 8 Spalten
                             // A-E = Read-Only (Element ID, MEP Raumnummer, MEP Raumname, Familie, Typ)
@@ -294,13 +294,13 @@ namespace teltaVik.SheetEditor
                         }
 
                         // Rahmenlinien für den Tabellenbereich
-                        var headerRange = worksheet.Range["A1:" + lastCol + lastRow];
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].LineStyle = ExcelLineStyle.Thin;
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].Color = ExcelKnownColors.Grey_25_percent;
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].LineStyle = ExcelLineStyle.Thin;
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].Color = ExcelKnownColors.Grey_25_percent;
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].LineStyle = ExcelLineStyle.Thin;
-                        headerRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].Color = ExcelKnownColors.Grey_25_percent;
+                        var tableRange = worksheet.Range["A1:" + lastCol + lastRow];
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].LineStyle = ExcelLineStyle.Thin;
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].Color = ExcelKnownColors.Grey_25_percent;
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].LineStyle = ExcelLineStyle.Thin;
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].Color = ExcelKnownColors.Grey_25_percent;
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].LineStyle = ExcelLineStyle.Thin;
+                        tableRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].Color = ExcelKnownColors.Grey_25_percent;
 
                         // Excel-Tabelle (Name aus Kategorie)
                         string tableName = SanitizeTableName(categoryGroup.Key);
@@ -774,13 +774,13 @@ namespace teltaVik.SheetEditor
             }
 
             // Border und Tabellen-Style
-            var headerRange = worksheet.Range["A1:" + lastCol + lastRow];
-            headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].LineStyle = ExcelLineStyle.Thin;
-            headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].Color = ExcelKnownColors.Grey_25_percent;
-            headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].LineStyle = ExcelLineStyle.Thin;
-            headerRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].Color = ExcelKnownColors.Grey_25_percent;
-            headerRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].LineStyle = ExcelLineStyle.Thin;
-            headerRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].Color = ExcelKnownColors.Grey_25_percent;
+            var tableRange = worksheet.Range["A1:" + lastCol + lastRow];
+            tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].LineStyle = ExcelLineStyle.Thin;
+            tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeLeft].Color = ExcelKnownColors.Grey_25_percent;
+            tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].LineStyle = ExcelLineStyle.Thin;
+            tableRange.CellStyle.Borders[ExcelBordersIndex.EdgeRight].Color = ExcelKnownColors.Grey_25_percent;
+            tableRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].LineStyle = ExcelLineStyle.Thin;
+            tableRange.CellStyle.Borders[ExcelBordersIndex.InsideVertical].Color = ExcelKnownColors.Grey_25_percent;
 
             worksheet.ListObjects.Create("Elektrische_Systeme", worksheet.Range["A1:" + lastCol + lastRow]).BuiltInTableStyle
                 = TableBuiltInStyles.TableStyleMedium5;
@@ -1098,18 +1098,18 @@ namespace teltaVik.SheetEditor
                             }
 
                             // Spaltenzuordnung (abhängig vom Sheet-Typ)
-                            bool isSpecialCategory = worksheet.Range["B1"].Text?.Contains("Raum") ?? false;
-                            string colE = isSpecialCategory ? "F" : "D";
-                            string colF = isSpecialCategory ? "G" : "E";
-                            string colG = isSpecialCategory ? "H" : "F";
+                            bool hasRoomColumns = worksheet.Range["B1"].Text?.Contains("Raum") ?? false;
+                            string colE01 = hasRoomColumns ? "F" : "D";
+                            string colE02 = hasRoomColumns ? "G" : "E";
+                            string colE03 = hasRoomColumns ? "H" : "F";
 
                             // Pro Zeile ab Zeile 2
                             for (int row = 2; row <= lastRow; row++)
                             {
                                 string elementId = worksheet.Range["A" + row].Text?.Trim() ?? "";
-                                string e01System = worksheet.Range[colE + row].Text?.Trim() ?? "";
-                                string e02Kennzeichen = worksheet.Range[colF + row].Text?.Trim() ?? "";
-                                string e03Index = worksheet.Range[colG + row].Text?.Trim() ?? "";
+                                string e01System = worksheet.Range[colE01 + row].Text?.Trim() ?? "";
+                                string e02Kennzeichen = worksheet.Range[colE02 + row].Text?.Trim() ?? "";
+                                string e03Index = worksheet.Range[colE03 + row].Text?.Trim() ?? "";
 
                                 if (string.IsNullOrEmpty(elementId))
                                     continue;
@@ -1227,26 +1227,26 @@ namespace teltaVik.SheetEditor
                                 // Elektrische Systeme Sheet separat behandeln
                                 if (worksheet.Name == "Elektrische Systeme")
                                 {
-                                    var energyResult = ImportElectricalSystems(doc, worksheet, lastRow);
-                                    updated += energyResult.updated;
-                                    errors += energyResult.errors;
-                                    missingParams += energyResult.missingParams;
+                                    var systemsResult = ImportElectricalSystems(doc, worksheet, lastRow);
+                                    updated += systemsResult.updated;
+                                    errors += systemsResult.errors;
+                                    missingParams += systemsResult.missingParams;
                                     continue;
                                 }
 
                                 // Spaltenzuordnung (abhängig vom Sheet-Typ)
-                                bool isSpecialCategory = worksheet.Range["B1"].Text?.Contains("Raum") ?? false;
-                                string colE = isSpecialCategory ? "F" : "D";
-                                string colF = isSpecialCategory ? "G" : "E";
-                                string colG = isSpecialCategory ? "H" : "F";
+                                bool hasRoomColumns = worksheet.Range["B1"].Text?.Contains("Raum") ?? false;
+                                string colE01 = hasRoomColumns ? "F" : "D";
+                                string colE02 = hasRoomColumns ? "G" : "E";
+                                string colE03 = hasRoomColumns ? "H" : "F";
 
                                 // Pro Zeile ab Zeile 2
                                 for (int row = 2; row <= lastRow; row++)
                                 {
                                     string elementId = worksheet.Range["A" + row].Text?.Trim() ?? "";
-                                    string e01System = worksheet.Range[colE + row].Text?.Trim() ?? "";
-                                    string e02Kennzeichen = worksheet.Range[colF + row].Text?.Trim() ?? "";
-                                    string e03Index = worksheet.Range[colG + row].Text?.Trim() ?? "";
+                                    string e01System = worksheet.Range[colE01 + row].Text?.Trim() ?? "";
+                                    string e02Kennzeichen = worksheet.Range[colE02 + row].Text?.Trim() ?? "";
+                                    string e03Index = worksheet.Range[colE03 + row].Text?.Trim() ?? "";
 
                                     if (!string.IsNullOrEmpty(elementId) && long.TryParse(elementId, out long id))
                                     {
