@@ -17,11 +17,11 @@ namespace teltaVik.Schema
 {
     public static partial class SchemaModel
     {
-        // Neue Eigenschaft um die aktuelle SchemaPage zu referenzieren
+        // Aktuelle SchemaPage (für die Statusanzeige)
         public static SchemaPage CurrentSchemaPage { get; set; }
         public static ObservableCollection<ElectricalSystemsProject> ElectricalSystemsProjectsList { get; } = new ObservableCollection<ElectricalSystemsProject>();
 
-        // Neue Eigenschaft für das DataGrid
+        // DataGrid der SchemaPage mit den gewählten Zeilen
         public static System.Windows.Controls.DataGrid DataGrid { get; set; } = null;
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace teltaVik.Schema
         public static Parameter paramE_53_SchemaElement2D = null;
 
         /// <summary>
-        /// Loads all elements from specified categories and creates a collection of {@see ElectricalSystemsProject}.
+        /// Loads all elements from specified categories and creates a collection of <see cref="ElectricalSystemsProject"/>.
         /// Filters MEP Room elements using IsPointInSpace method.
         /// </summary>
         /// <param name="uiDoc">The UIDocument reference to access the current project context.</param>

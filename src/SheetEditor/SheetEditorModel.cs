@@ -65,7 +65,7 @@ namespace teltaVik.SheetEditor
 
         #region Kategorie-Zuordnung
 
-        // Neue Sheet-Namen nach BIM-Standard
+        // Sheet-Namen nach BIM-Standard
         private static readonly Dictionary<BuiltInCategory, string> CategoryMapping = new()
         {
             // Elektroinstallation
@@ -133,8 +133,7 @@ namespace teltaVik.SheetEditor
 
             // Neuen eindeutigen Dateinamen nach Standard generieren
             // Format: yyMMddHHmmssfff-teltaVik-TabellenEditor.xlsx
-            var currentTime = DateTime.Now;
-            string timestamp = currentTime.ToString("yyMMddHHmmssfff");
+            string timestamp = DateTime.Now.ToString("yyMMddHHmmssfff");
 
             // Ausgabeordner zentral ermitteln und validieren
             string outputDirectory = Reports.ReportOutputHelper.GetOutputDirectory();
@@ -416,8 +415,8 @@ namespace teltaVik.SheetEditor
                 {
                     if (doc.GetElement(typeId) is ElementType elementType)
                     {
-                        typeName = elementType.Name ?? "";      // ✅ Vollständiger System-Name
-                        familyName = elementType.FamilyName ?? "";  // ✅ Family-Name
+                        typeName = elementType.Name ?? "";      // Vollständiger System-Name
+                        familyName = elementType.FamilyName ?? "";  // Family-Name
                     }
                 }
 
