@@ -391,11 +391,11 @@ namespace teltaVik.Schema
             string familyAndType = selectedProject.Family2D ?? ""; // s - Family2D - Schematic Symbol
 
             // Split by ":" 
-            string[] tempstring = familyAndType.Split(':');
+            string[] nameParts = familyAndType.Split(':');
 
             // Extract the "Family" and "Type" from the string 
-            string familyName = tempstring.Length > 1 ? tempstring[0].Trim() : familyAndType;
-            string typeName = tempstring.Length > 1 ? tempstring[1].Trim() : "";
+            string familyName = nameParts.Length > 1 ? nameParts[0].Trim() : familyAndType;
+            string typeName = nameParts.Length > 1 ? nameParts[1].Trim() : "";
 
             // Find the family in the document
             Family family = new FilteredElementCollector(doc)
@@ -571,9 +571,9 @@ namespace teltaVik.Schema
                 if (DataGrid.SelectedItems[childRow] is ElectricalSystemsProject selectedProject)
                 {
                     string symbolFamilyType = selectedProject.Family2D ?? "";
-                    string[] tempstring = symbolFamilyType.Split(':');
-                    string familyName = tempstring.Length > 1 ? tempstring[0].Trim() : symbolFamilyType;
-                    string typeName = tempstring.Length > 1 ? tempstring[1].Trim() : "";
+                    string[] nameParts = symbolFamilyType.Split(':');
+                    string familyName = nameParts.Length > 1 ? nameParts[0].Trim() : symbolFamilyType;
+                    string typeName = nameParts.Length > 1 ? nameParts[1].Trim() : "";
 
                     string cacheKey = symbolFamilyType; // Schlüssel: Family2D der Zeile, wie beim Platzieren unten
                     if (!familySymbolCache.ContainsKey(cacheKey))
