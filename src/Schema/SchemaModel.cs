@@ -428,15 +428,12 @@ namespace teltaVik.Schema
             {
                 try
                 {
-                    if (!familySymbol.IsActive)
+                    using (Transaction activationTx = new Transaction(doc, "Activate Symbol"))
                     {
-                        using (Transaction activationTx = new Transaction(doc, "Activate Symbol"))
-                        {
-                            activationTx.Start();
-                            familySymbol.Activate();
-                            doc.Regenerate();
-                            activationTx.Commit();
-                        }
+                        activationTx.Start();
+                        familySymbol.Activate();
+                        doc.Regenerate();
+                        activationTx.Commit();
                     }
                 }
                 catch (Exception ex)
