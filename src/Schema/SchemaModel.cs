@@ -667,11 +667,6 @@ namespace teltaVik.Schema
                 UpdateStatusBar($"Fehler: {ex.Message}");
                 TaskDialog.Show("Error", "Ein Fehler ist aufgetreten: " + ex.Message);
             }
-            finally
-            {
-                // Clean up
-                uiView = null;
-            }
         }
 
         /// <summary>
